@@ -18,7 +18,7 @@ namespace MySmeter
 
 		float						_lineLenPixels;
 		public float		_trimmingDecibels;
-		public double		_trimHi;
+		public double		_trimHi = 1;
 		public double		_trimLow;
 
 		Graphics 				g;
@@ -93,7 +93,7 @@ namespace MySmeter
 		// --------------------------------------------------------------------------------
 		private void MySmeter_Resize(object sender, EventArgs e)
 		{
-			if (ClientSize.Width <= 0 || ClientSize.Height <= 0)
+			if (ClientSize.Width <= 0 || ClientSize.Height <= 0 || _originalBackBitmap == null)
 			{
 				return;
 			}
