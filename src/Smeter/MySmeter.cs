@@ -5,10 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-
-using Microsoft.Win32.SafeHandles;
-using System.Runtime.InteropServices;
-
 namespace MySmeter
 {
 	[Category("Components"), Description("Smeter for radio receivers"), DesignTimeVisible(true)]
