@@ -41,7 +41,7 @@ namespace MySmeter
 		Brush           _textBrush = new SolidBrush(Color.FromArgb(30, 100, 0));
 		double					krad = Math.PI / 180;
 		double 					peakVeff;
-		System.Diagnostics.Stopwatch sw = new Stopwatch();
+		Stopwatch sw = new Stopwatch();
 
 		protected override void Dispose(bool disposing)
 		{
