@@ -152,28 +152,28 @@ namespace MySmeter
 				veff = 0.0005;
 			}
 
-			double db2 = 20 * Math.Log10(veff);
-			if (db2 < _minDecibels)
+			double trimmedDecibels = 20 * Math.Log10(veff);
+			if (trimmedDecibels < _minDecibels)
 			{
-				db2 = _minDecibels;
+				trimmedDecibels = _minDecibels;
 			}
-			if (db2 > _maxDecibels)
+			if (trimmedDecibels > _maxDecibels)
 			{
-				db2 = _maxDecibels;
+				trimmedDecibels = _maxDecibels;
 			}
 			// convert to angle
-			double ang = krad * (_zeroAngle + _dbAngle * db2);
+			double ang = krad * (_zeroAngle + _dbAngle * trimmedDecibels);
 			_oldAngle += (ang - _oldAngle) * _speed;
 
-			float sx = (float)Math.Sin(_oldAngle);
-			float cx = (float)Math.Cos(_oldAngle);
+			float sin = (float)Math.Sin(_oldAngle);
+			float cos = (float)Math.Cos(_oldAngle);
 
 			// Add in background image and peak display
 			g.Clear(this.BackColor);
 			g.DrawImage(_backBitmap, 0, 0);
 
 			// Add arm.
-			g.DrawLine(_armPen, x0, y0, x0 + sx * _lineLenPixels, y0 - cx * _lineLenPixels);
+			g.DrawLine(_armPen, x0, y0, x0 + sin * _lineLenPixels, y0 - cos * _lineLenPixels);
 
 			// Add Peak Display
 			g.FillRectangle(_transparentBrush, 0, h - 12, w, 12);
